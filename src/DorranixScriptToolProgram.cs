@@ -36,7 +36,7 @@ internal class DorranixScriptToolProgram
 
         Arguments.Parse(args);
         if (!Arguments.IsValid())
-            return Convert.ToInt32(InternalErrors.ArgumentsAreNotValid);
+            return Convert.ToInt32(StandardExitCodes.MissingsArguments);
 
         var exitCode = -1;
         var finalAssemblyPath = string.Empty;
@@ -51,7 +51,7 @@ internal class DorranixScriptToolProgram
         Console.WriteLine("Input project: " + Arguments.InputProject);
         var csproj = CreateProjectForBuild();
         if (string.IsNullOrEmpty(csproj))
-            return Convert.ToInt32(InternalErrors.TempProjectFileWasNotCreated);
+            return Convert.ToInt32(StandardExitCodes.MissingProjectForBuild);
 
         var psi = new ProcessStartInfo
                   {
@@ -191,7 +191,7 @@ internal class DorranixScriptToolProgram
             switch (userTier)
             {
                 case CSharpTierType.Blocked:
-                    exitCode = Convert.ToInt32(InternalErrors.UserTierBlocked);
+                    exitCode = Convert.ToInt32(StandardExitCodes.FreeTierUsage);
                     break;
                 case CSharpTierType.Restricted:
                     exitCode = validationResult.ExitCode;
@@ -210,10 +210,10 @@ internal class DorranixScriptToolProgram
         }
         catch (Exception e)
         {
-            Console.WriteLine($"{ErrorsCodes.Error}{Convert.ToInt32(InternalErrors.ExceptionError)}." + e.ToString());
+            Console.WriteLine($"{ErrorsCodes.Error}{Convert.ToInt32(StandardExitCodes.ExceptionError)}." + e.ToString());
             CleanDirectory(_tempPackagePath);
             CleanDirectory(Arguments.OutputDirectory);
-            return Convert.ToInt32(InternalErrors.ExceptionError);
+            return Convert.ToInt32(StandardExitCodes.ExceptionError);
         }
     }
 

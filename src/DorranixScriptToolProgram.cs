@@ -245,13 +245,13 @@ internal class DorranixScriptToolProgram
     }
 
     /// <summary>
-    /// Writes a copy beside the input. If the name lacks "Sources.csproj", Replace changes nothing
-    /// and the input file itself is overwritten.
+    /// Writes a copy named "_tmp" + the input's file name beside the input, so the input itself is
+    /// never overwritten.
     /// </summary>
     private static string CreateProjectForBuild()
     {
         var filePath        = Arguments.InputProject.Trim();
-        var modifiedCsproj  = filePath.Replace("Sources.csproj", "_tmpSources.csproj");
+        var modifiedCsproj  = Path.Combine(Path.GetDirectoryName(filePath), "_tmp" + Path.GetFileName(filePath));
         var document        = XDocument.Load(filePath);
         if (document == null)
             return string.Empty;
@@ -310,9 +310,8 @@ internal class DorranixScriptToolProgram
         // File.Copy does not overwrite, which is why the directory is cleaned first.
         File.Copy(assemblyPath, _tempPackagePath + "/" + outputName + ".dll");
         Compress(new DirectoryInfo(_tempPackagePath), _tempPackagePath);
-        // This step expects out.zip in the temp directory, but Compress writes it to the current
-        // directory.
-        File.Copy(_tempPackagePath + "/out.zip", outputPath);
+        // Compress saves out.zip in the working directory.
+        File.Copy("out.zip", outputPath);
     }
 
     private static void Compress(DirectoryInfo directorySelected, string directoryPath)

@@ -21,7 +21,9 @@ namespace BelveFen
       new SerializationUsageCecilDetector(),
       new PersistenceUsageCecilDetector(),
       new UnityUsageCecilDetector(),
-      new UIPrivacyUsageCecilDetector()
+      new UIPrivacyUsageCecilDetector(),
+      new NetworkingUsageCecilDetector(),
+      new DatabaseUsageCecilDetector()
     };
 
     public static ValidationResult Validate(string assemblyFileName)

@@ -50,7 +50,7 @@ namespace BelveFen.APIUsageDetectors
 
                   if (instr.Operand is MemberReference memberRef)
                   {
-                    ResolveTypeMetadata(memberRef, out string ns, out _, out string name);
+                    ResolveTypeMetadata(memberRef, out string ns, out string fullName, out string name);
 
                     if (BlockedNamespaces.Any(b => ns == b || ns.StartsWith(b + Keywords.Dot)))
                     {
@@ -58,7 +58,7 @@ namespace BelveFen.APIUsageDetectors
                     }
                     else if (instr.OpCode == OpCodes.Newobj)
                     {
-                      if (BlockedConstructors.TryGetValue(ns, out var blockedCtors) && blockedCtors.Contains(name))
+                      if (BlockedConstructors.TryGetValue(fullName, out var blockedCtors) && blockedCtors.Contains(name))
                         violationName = $"// Instantiating banned Constructor {name}";
                     }
                     else if (memberRef is MethodReference methodRef)

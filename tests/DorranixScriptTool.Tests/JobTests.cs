@@ -20,17 +20,6 @@ public class JobTests(ExampleRun example)
     }
 
     [Fact]
-    public void FlagsMatchInAnyCaseWhileValuesKeepTheirs()
-    {
-        Arguments.Parse(["--Input-Project", "Dir/My.csproj", "--OUTPUT-DIRECTORY", "Out", "--package-PATH", "Out/P.zip",
-                         "--TOKEN", "AbC", "--Server-For-Items", "http://Host", "--ADDITIONAL-info", "Info"]);
-
-        Assert.True(Arguments.IsValid());
-        Assert.Equal(["Dir/My.csproj", "Out", "Out/P.zip", "AbC", "http://Host", "Info"],
-                     [Arguments.InputProject, Arguments.OutputDirectory, Arguments.PackagePath, Arguments.Token, Arguments.ServerForItems, Arguments.AdditionalInfo]);
-    }
-
-    [Fact]
     public void WholeRunOnTheExamplePackagesScansSavesUploadsAndEndsOnTheTier()
     {
         Assert.Equal((int)StandardExitCodes.FreeTierUsage, example.ExitCode);

@@ -38,13 +38,14 @@ public static class ToolRun
     }
 
     /// <summary>
-    /// The six options, with the output directory and the package inside <paramref name="workDir"/>.
+    /// The six options, with the output directory and the package inside <paramref name="workDir"/>. The flags
+    /// are in mixed case, which Parse matches, while the values (the token, the paths) keep theirs.
     /// </summary>
     public static string[] Options(string project, string workDir, string server, string token = null)
     {
-        return ["--input-project", project, "--output-directory", Path.Combine(workDir, "out"),
-                "--package-path", Path.Combine(workDir, "out", "SampleScript.zip"), "--token", token ?? BlockedToken,
-                "--server-for-items", server, "--additional-info", "test run"];
+        return ["--Input-Project", project, "--OUTPUT-DIRECTORY", Path.Combine(workDir, "out"),
+                "--package-PATH", Path.Combine(workDir, "out", "SampleScript.zip"), "--Token", token ?? BlockedToken,
+                "--Server-For-Items", server, "--ADDITIONAL-INFO", "test run"];
     }
 
     public static string NewDirectory()

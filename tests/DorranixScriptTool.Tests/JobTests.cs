@@ -47,7 +47,7 @@ public class JobTests(ExampleRun example)
 
         Assert.Contains("Output library: " + example.Assembly, example.Log);
         Assert.True(File.Exists(ToolRun.ExampleProject));
-        Assert.False(File.Exists(Path.Combine(ToolRun.Root, "tests", "Sources", "_tmpSources.csproj")));
+        Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(ToolRun.ExampleProject)!, "_tmpSources.csproj")));
     }
 
     [Fact]

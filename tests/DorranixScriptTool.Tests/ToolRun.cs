@@ -143,7 +143,7 @@ public sealed class ExampleRun : IDisposable
     public int ExitCode { get; }
     public string Log { get; }
     public (string Method, string Path, string Authorization, string Body)[] Requests { get; }
-    public string Assembly => Path.Combine(ToolRun.Root, "tests", "Sources", "bin", "Debug", "net8.0", "SampleScript.dll");
+    public string Assembly => Path.Combine(Path.GetDirectoryName(ToolRun.ExampleProject)!, "bin", "Debug", "net8.0", "SampleScript.dll");
 
     public void Dispose() => Directory.Delete(WorkDir, true);
 }

@@ -42,7 +42,8 @@ public class DatabaseUsageCecilDetector : BaseAPIUsageCecilDetector
 		["System.Data.SqlClient.SqlDataReader"] = new HashSet<string> { "Read", "ReadAsync" },
 		["System.Data.OleDb.OleDbDataReader"] = new HashSet<string> { "Read", "ReadAsync" },
 		["System.Data.SqlClient.SqlTransaction"] = new HashSet<string> { ".ctor", "Save" },
-		["System.Data.OleDb.OleDbTransaction"] = new HashSet<string> { ".ctor" }
+		["System.Data.OleDb.OleDbTransaction"] = new HashSet<string> { ".ctor" },
+		["System.Transactions.Transaction"] = new HashSet<string> { "set_Current" }
 	};
 
 	/// <summary>
@@ -59,7 +60,7 @@ public class DatabaseUsageCecilDetector : BaseAPIUsageCecilDetector
 
 	/// <summary>
 	/// Constructor authority for core database capabilities.
-	/// Blocks command/adapter initialization, reader factories, and transaction/bulk-copy setups.
+	/// Blocks command/adapter initialization, reader factories and bulk-copy setups.
 	/// </summary>
 	protected override Dictionary<string, HashSet<string>> BlockedConstructors => new()
 	{
@@ -70,7 +71,6 @@ public class DatabaseUsageCecilDetector : BaseAPIUsageCecilDetector
 		["System.Data.SqlClient.SqlBulkCopy"] = new HashSet<string> { "SqlBulkCopy" },
 		["System.Data.SqlClient.SqlClientFactory"] = new HashSet<string> { "InstanceField" },
 		["System.Data.OleDb.OleDbDataReader"] = new HashSet<string> { "OleDbDataReader" },
-		["System.Data.SqlClient.SqlDataReader"] = new HashSet<string> { "SqlDataReader" },
-		["System.Transactions.Transaction"] = new HashSet<string> { "set_Current" }
+		["System.Data.SqlClient.SqlDataReader"] = new HashSet<string> { "SqlDataReader" }
 	};
 }

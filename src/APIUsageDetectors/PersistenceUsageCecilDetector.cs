@@ -17,12 +17,11 @@ public class PersistenceUsageCecilDetector : BaseAPIUsageCecilDetector
 	public override string Description => "File persistence and data storage detected - data corruption/forensic risk";
 
 	/// <summary>
-	/// The only namespace listed carries the "ABI." prefix, so it matches that exact string rather
-	/// than System.IO.IsolatedStorage.
+	/// Isolated storage is matched by its namespace, System.IO.IsolatedStorage, and the ones below it.
 	/// </summary>
 	protected override HashSet<string> BlockedNamespaces => new()
 	{
-		"ABI.System.IO.IsolatedStorage"
+		"System.IO.IsolatedStorage"
 	};
 
 	/// <summary>

@@ -53,7 +53,7 @@ public class SerializationUsageCecilDetector : BaseAPIUsageCecilDetector
 		},
 
 		// Obsolete .NET serialization mechanism for storing object graphs
-		["System.Runtime.Serialization.ObjectStateFormatter"] = new HashSet<string>
+		["System.Web.UI.ObjectStateFormatter"] = new HashSet<string>
 		{
 			"Serialize", "Deserialize"
 		},

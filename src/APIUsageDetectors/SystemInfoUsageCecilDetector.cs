@@ -90,7 +90,7 @@ public class SystemInfoUsageCecilDetector : BaseAPIUsageCecilDetector
     };
     
     /// <summary>
-    /// ".ctor" is the metadata name of an instance constructor, so any new System.Uri is caught
+    /// Constructors are listed by their type's name, so any new System.Uri or Process is caught
     /// whatever its arguments.
     /// </summary>
     protected override Dictionary<string, HashSet<string>> BlockedConstructors => new()
@@ -98,13 +98,13 @@ public class SystemInfoUsageCecilDetector : BaseAPIUsageCecilDetector
         {
             "System.Uri", new HashSet<string>
             {
-                ".ctor"
+                "Uri"
             }
         },
         {
             "System.Diagnostics.Process", new HashSet<string>
             {
-                "Start", "Kill", "get_StartInfo", "get_MachineName"
+                "Process", "Start", "Kill", "get_StartInfo", "get_MachineName"
             }
         }
     };

@@ -13,7 +13,8 @@ namespace DorranixScriptTool.Tests;
 public static class ToolRun
 {
     public const ApiUsageFlags ExampleFlags = ApiUsageFlags.Cryptography | ApiUsageFlags.Reflection | ApiUsageFlags.Registry
-        | ApiUsageFlags.SystemInfo | ApiUsageFlags.FileIO | ApiUsageFlags.Networking | ApiUsageFlags.Unity | ApiUsageFlags.UIPrivacy;
+        | ApiUsageFlags.SystemInfo | ApiUsageFlags.FileIO | ApiUsageFlags.Networking | ApiUsageFlags.Unity | ApiUsageFlags.UIPrivacy
+        | ApiUsageFlags.Persistence;
 
     public static readonly string Root = FindRoot();
     public static readonly string ExampleProject = Path.Combine(Root, "tests", "Sources", "Sources.csproj");

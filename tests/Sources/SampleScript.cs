@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -20,11 +21,12 @@ namespace Sample
             var client = new HttpClient();
             var machine = Environment.MachineName;
             var key = Microsoft.Win32.Registry.CurrentUser;
+            var store = IsolatedStorageFile.GetUserStoreForAssembly();
 
             var enemy = UnityEngine.Object.Instantiate(Resources.Load("Enemy"));
             Application.CaptureScreenshot(machine + ".png");
             Cursor.visible = false;
-            return method.Name + client.Timeout + key + enemy.name;
+            return method.Name + client.Timeout + key + enemy.name + store.Quota;
         }
     }
 }

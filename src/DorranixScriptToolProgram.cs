@@ -42,8 +42,10 @@ internal class DorranixScriptToolProgram
         var finalAssemblyPath = string.Empty;
 
         var outputPath = ResolveOutputDirectory(Arguments.OutputDirectory);
+        var outputCreated = false;
         if (!string.IsNullOrEmpty(outputPath))
         {
+            outputCreated = !Directory.Exists(outputPath);
             Directory.CreateDirectory(outputPath);
         }
 
@@ -212,7 +214,9 @@ internal class DorranixScriptToolProgram
         {
             Console.WriteLine($"{ErrorsCodes.Error}{Convert.ToInt32(StandardExitCodes.ExceptionError)}." + e.ToString());
             CleanDirectory(_tempPackagePath);
-            CleanDirectory(Arguments.OutputDirectory);
+            // Only an output directory that this run created is removed, so earlier results stay.
+            if (outputCreated)
+                CleanDirectory(Arguments.OutputDirectory);
             return Convert.ToInt32(StandardExitCodes.ExceptionError);
         }
     }
@@ -310,8 +314,8 @@ internal class DorranixScriptToolProgram
         // File.Copy does not overwrite, which is why the directory is cleaned first.
         File.Copy(assemblyPath, _tempPackagePath + "/" + outputName + ".dll");
         Compress(new DirectoryInfo(_tempPackagePath), _tempPackagePath);
-        // Compress saves out.zip in the working directory.
-        File.Copy("out.zip", outputPath);
+        // Compress saves out.zip in the working directory. A package from an earlier run is replaced.
+        File.Copy("out.zip", outputPath, true);
     }
 
     private static void Compress(DirectoryInfo directorySelected, string directoryPath)

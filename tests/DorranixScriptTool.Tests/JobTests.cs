@@ -70,16 +70,25 @@ public class JobTests(ExampleRun example)
         Directory.Delete(dir, true);
     }
 
-    [Fact]
-    public void FailedUploadExitsWithExceptionErrorAndRemovesTheOutput()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void FailedUploadExitsWithExceptionErrorAndRemovesTheOutputOnlyIfTheRunCreatedIt(bool outputExists)
     {
         var dir = ToolRun.NewDirectory();
         var project = ToolRun.WriteProject(dir, "MyMod.csproj", "public class Mod { public string Read(string p) => System.IO.File.ReadAllText(p); }");
+        var earlier = Path.Combine(dir, "out", "Earlier.smat");
+        if (outputExists)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "out"));
+            File.WriteAllText(earlier, "{}");
+        }
 
         var (exitCode, _) = ToolRun.Run(ToolRun.Options(project, dir, "http://127.0.0.1:" + ToolRun.FreePort()));
 
         Assert.Equal((int)StandardExitCodes.ExceptionError, exitCode);
-        Assert.False(Directory.Exists(Path.Combine(dir, "out")));
+        Assert.Equal(outputExists, File.Exists(earlier));
+        Assert.Equal(outputExists, Directory.Exists(Path.Combine(dir, "out")));
         Assert.True(File.Exists(project));
         Assert.False(File.Exists(Path.Combine(dir, "_tmpMyMod.csproj")));
         Directory.Delete(dir, true);

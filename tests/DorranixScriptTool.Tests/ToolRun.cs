@@ -135,6 +135,8 @@ public sealed class ExampleRun : IDisposable
     public ExampleRun()
     {
         WorkDir = ToolRun.NewDirectory();
+        // A package left by an earlier run into the same folder, which this run replaces.
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(WorkDir, "out")).FullName, "SampleScript.zip"), "earlier");
         using var listener = new AuditListener();
         (ExitCode, Log) = ToolRun.Run(ToolRun.Options(ToolRun.ExampleProject, WorkDir, listener.Url));
         Requests = listener.Requests.ToArray();

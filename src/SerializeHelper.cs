@@ -32,7 +32,7 @@ namespace BelveFen
         if (obj == null)
           return null;
 
-        string s = SerializeObject(obj, isCheckSerializable, caller, file, sourceLineNumber);
+        string s = SerialiseToBase64String(obj, null, isCheckSerializable, caller, file, sourceLineNumber);
         return FromBase64String(s, caller, file, sourceLineNumber);
       }
       catch (Exception e)

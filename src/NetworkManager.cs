@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using System.Text;
+using System.Text.Json;
 
 namespace BelveFen;
 
@@ -9,16 +10,16 @@ public class NetworkManager
 
     /// <summary>
     /// The message is Base64-encoded so it can sit inside the hand-built JSON string without
-    /// quoting. additionalInfo is inserted as is.
+    /// quoting. additionalInfo is JSON-escaped.
     /// </summary>
     public static async Task LogUpload(int code, string additionalInfo, string message, string token, string server)
     {
         var data = Encoding.UTF8.GetBytes(message);
-        var messageBase64 = $"{{\"code\": {code}, \"additional_info\": \"{additionalInfo}\", \"message\": \"{Convert.ToBase64String(data)}\"}}";
+        var messageBase64 = $"{{\"code\": {code}, \"additional_info\": \"{JsonEncodedText.Encode(additionalInfo)}\", \"message\": \"{Convert.ToBase64String(data)}\"}}";
 
-        var response = await SendPostRequest(server + "/api/scripting-audit/logs",
-                                             messageBase64,
-                                             token);
+        using var response = await SendPostRequest(server + "/api/scripting-audit/logs",
+                                                   messageBase64,
+                                                   token);
 
         // Only the status is logged. A failed status does not throw or change the exit code.
         Console.WriteLine("logging response status code: " + response.StatusCode.ToString());
@@ -30,7 +31,7 @@ public class NetworkManager
 
     private static async Task<HttpResponseMessage> SendPostRequest(string url, string jsonContent, string authToken)
     {
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
 
         using var request = new HttpRequestMessage(HttpMethod.Post, url);
         request.Headers.Add("Accept", "application/json");

@@ -7,8 +7,8 @@ public static class Config
 {
     public static class JPMessage
     {
-        public const string APIUsageDetectDeepSapphire = "Unity object creation or destruction, asset and scene loading, or editor and addressable API usage detected";
-        public const string APIUsageDetectCrystal = "Machine, process, network or user identity information access detected";
-        public const string APIUsageDetectOpal = "Screen capture, scene change, or cursor, canvas, display or button handler change detected";
+        public const string APIUsageDetectUnity = "Unity object creation or destruction, asset and scene loading, or editor and addressable API usage detected";
+        public const string APIUsageDetectSystemInfo = "Machine, process, network or user identity information access detected";
+        public const string APIUsageDetectUIPrivacy = "Screen capture, scene change, or cursor, canvas, display or button handler change detected";
     }
 }

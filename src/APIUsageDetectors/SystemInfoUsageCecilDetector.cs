@@ -12,7 +12,7 @@ public class SystemInfoUsageCecilDetector : BaseAPIUsageCecilDetector
 {
     public override string DetectorType => "SystemInfo";
     public override ApiUsageFlags ExitCode => ApiUsageFlags.SystemInfo;
-    public override string Description => JPMessage.APIUsageDetectCrystal;
+    public override string Description => JPMessage.APIUsageDetectSystemInfo;
     
     /// <summary>
     /// Each read of this expression-bodied property builds a new set, so changes made to a returned

@@ -12,7 +12,7 @@ public class UIPrivacyUsageCecilDetector : BaseAPIUsageCecilDetector
 {
     public override string DetectorType => "UIPrivacy";
     public override ApiUsageFlags ExitCode => ApiUsageFlags.UIPrivacy;
-    public override string Description => JPMessage.APIUsageDetectOpal;
+    public override string Description => JPMessage.APIUsageDetectUIPrivacy;
     
     /// <summary>
     /// Setters are listed by accessor name ("set_visible", "set_enabled"), so only writes to these

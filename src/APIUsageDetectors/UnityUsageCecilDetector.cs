@@ -12,7 +12,7 @@ public class UnityUsageCecilDetector : BaseAPIUsageCecilDetector
 {
     public override string DetectorType => "UnityResource";
     public override ApiUsageFlags ExitCode => ApiUsageFlags.Unity;
-    public override string Description => JPMessage.APIUsageDetectDeepSapphire;
+    public override string Description => JPMessage.APIUsageDetectUnity;
     
     /// <summary>
     /// Several of these namespaces have sub-namespaces, so how child namespaces are matched depends

@@ -5,9 +5,9 @@ namespace BelveFen.APIUsageDetectors
     public interface IAPIUsageDetector
     {
         /// <summary>
-        /// Returns one pair per finding in the given source text.
+        /// Returns one pair per finding in the assembly at the given path.
         /// </summary>
-        public Tuple<string, string>[] RelevantDetections(string code);
+        public Tuple<string, string>[] RelevantDetections(string assemblyPath);
         public string DetectorType { get; }
         /// <summary>
         /// Holds the flag this detector reports, combined into the overall mask.

@@ -15,10 +15,10 @@ public class NetworkManager
     public static async Task LogUpload(int code, string additionalInfo, string message, string token, string server)
     {
         var data = Encoding.UTF8.GetBytes(message);
-        var messageBase64 = $"{{\"code\": {code}, \"additional_info\": \"{JsonEncodedText.Encode(additionalInfo)}\", \"message\": \"{Convert.ToBase64String(data)}\"}}";
+        var jsonContent = $"{{\"code\": {code}, \"additional_info\": \"{JsonEncodedText.Encode(additionalInfo)}\", \"message\": \"{Convert.ToBase64String(data)}\"}}";
 
         using var response = await SendPostRequest(server + "/api/scripting-audit/logs",
-                                                   messageBase64,
+                                                   jsonContent,
                                                    token);
 
         // Only the status is logged. A failed status does not throw or change the exit code.

@@ -106,7 +106,7 @@ internal class DorranixScriptToolProgram
         // output handlers to drain.
         process.WaitForExit();
 
-        var buildResult = outputBuilder?.ToString() + "\n" + errorBuilder?.ToString();
+        var buildResult = outputBuilder.ToString() + "\n" + errorBuilder.ToString();
 
         exitCode = process.ExitCode;
 
@@ -117,15 +117,15 @@ internal class DorranixScriptToolProgram
 
         foreach (Match match in matches)
         {
-            string errorCode   = match.Groups["error"].Value;
-            string errorMessge = match.Groups["message"].Value;
+            string errorCode    = match.Groups["error"].Value;
+            string errorMessage = match.Groups["message"].Value;
 
             // Duplicate messages are printed once. If several matched errors have a known code,
             // the last one sets the exit code.
-            if (messagesToPrint.Add(errorMessge))
+            if (messagesToPrint.Add(errorMessage))
             {
                 Console.WriteLine($"Error Code: {errorCode}");
-                Console.WriteLine($"Message: {errorMessge}");
+                Console.WriteLine($"Message: {errorMessage}");
                 var errorInfo = ExitCodesHandler.GetErrorInfo(errorCode);
                 if (errorInfo != null)
                 {
@@ -352,13 +352,13 @@ internal class DorranixScriptToolProgram
     /// </summary>
     private static async Task PrepareAnalytic(ValidationManager.ValidationResult result)
     {
-        JsonSerializerOptions Options = new ()
+        JsonSerializerOptions options = new ()
                                         {
                                             WriteIndented = true,
                                             DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
                                         };
 
-        var message = "Sample scan: " + JsonSerializer.Serialize(result.Manifest, Options);
+        var message = "Sample scan: " + JsonSerializer.Serialize(result.Manifest, options);
 
         await NetworkManager.LogUpload(result.ExitCode, Arguments.AdditionalInfo, message, Arguments.Token, Arguments.ServerForItems);
     }

@@ -38,7 +38,7 @@ internal class DorranixScriptToolProgram
         if (!Arguments.IsValid())
             return Convert.ToInt32(StandardExitCodes.MissingsArguments);
 
-        var exitCode = -1;
+        var exitCode = Convert.ToInt32(StandardExitCodes.UnknownError);
         var finalAssemblyPath = string.Empty;
 
         var outputPath = ResolveOutputDirectory(Arguments.OutputDirectory);
@@ -200,7 +200,7 @@ internal class DorranixScriptToolProgram
                     break;
                 case CSharpTierType.Unrestricted:
                 case CSharpTierType.FullyUnlocked:
-                    exitCode = 0;
+                    exitCode = Convert.ToInt32(StandardExitCodes.Success);
                     break;
             }
 

@@ -41,14 +41,8 @@ namespace BelveFen.APIUsageDetectors
 
     protected override Dictionary<string, HashSet<string>> BlockedConstructors => new Dictionary<string, HashSet<string>>
     {
-      { "System.Security.Cryptography.RSACryptoServiceProvider", new HashSet<string>
-        {
-          ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor",
-          ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor",
-          ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor",
-          ".ctor", ".ctor", ".ctor", ".ctor", ".ctor", ".ctor"
-        } },
-      { "System.Security.Cryptography", new HashSet<string> { ".ctor", ".ctor", ".ctor" } },
+      { "System.Security.Cryptography.RSACryptoServiceProvider", new HashSet<string> { ".ctor" } },
+      { "System.Security.Cryptography", new HashSet<string> { ".ctor" } },
     };
   }
 }
